@@ -1,0 +1,8 @@
+namespace HeadSets
+{
+    public enum HeadSetMuteStatus
+    {
+        MuteOff,
+        MuteOn,
+    }
+}

@@ -1,0 +1,10 @@
+namespace HeadSets
+{
+    public enum HeadSetPhoneStatus
+    {
+        HookOff,
+        Out,
+        In,
+        HookOn,
+    }
+}
