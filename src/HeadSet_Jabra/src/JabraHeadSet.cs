@@ -319,7 +319,7 @@ namespace HeadSets.Jabra
             }
             else
             {
-                Logging.WriteError(Tag, (int)errorCode, $"{nameof(ActAsync)}: {info.ToString()}");
+                Logging.WriteError(Tag, (int)errorCode, $"{nameof(ActAsync)}: {info}");
                 OnHeadSetEventOccurred((int)HeadSetEventType.Error);
             }
         }
