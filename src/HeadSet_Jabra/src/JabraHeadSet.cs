@@ -297,7 +297,7 @@ namespace HeadSets.Jabra
             }
         }
 
-        private async void ActAsync(HeadSetEventType info, ErrorCode errorCode, Func<bool> func)
+        private async void ActAsync(HeadSetEventType eventType, ErrorCode errorCode, Func<bool> func)
         {
             var result = await Task.Run(() =>
             {
@@ -315,11 +315,11 @@ namespace HeadSets.Jabra
 
             if (result)
             {
-                OnHeadSetEventOccurred((int)info);
+                OnHeadSetEventOccurred((int)eventType);
             }
             else
             {
-                Logging.WriteError(Tag, (int)errorCode, $"{nameof(ActAsync)}: {info}");
+                Logging.WriteError(Tag, (int)errorCode, $"{nameof(ActAsync)}: {eventType}");
                 OnHeadSetEventOccurred((int)HeadSetEventType.Error);
             }
         }
