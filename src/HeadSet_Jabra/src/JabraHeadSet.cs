@@ -277,7 +277,7 @@ namespace HeadSets.Jabra
                 {
                     if (e.Value ?? false)
                     {
-                        device?.SetCallOnHold(false);
+                        device.SetCallOnHold(false);
                     }
                     break;
                 }
